@@ -1,6 +1,5 @@
 using System;
 
-using Ward.X;
 
 
 public delegate void LogEvent(string msg, Ward.LogType Type);

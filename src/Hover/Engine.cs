@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.ComponentModel;
-using System.Windows.Forms;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System;
@@ -171,7 +170,6 @@ namespace Hover
         #region Bloom
         BloomComponent bloom;
 
-        System.Windows.Forms.Form form;
         #endregion
 
         public Engine()
@@ -183,7 +181,6 @@ namespace Hover
             Window.AllowUserResizing = true;
             IsMouseVisible = true;
             IntPtr hWnd = this.Window.Handle;
-            form = (System.Windows.Forms.Form)System.Windows.Forms.Control.FromHandle(hWnd);
             // The window starts windowed, so this first call switches to borderless full screen at
             // the primary monitor size.
             ToggleFullscreen();
@@ -738,7 +735,7 @@ namespace Hover
                 if (showStartup > 0)
                 {
                     showStartup--;
-                    textShadowed("Press F1 for help", new Vector2(GameRes.X / 2, 150), new Color(0, 0, 0, (byte)MathHelper.Clamp((float)showStartup * 3, 0, 255)), center: true);
+                    textShadowed("Press F1 for help", new Vector2(GameRes.X / 2, 150), new Color(0, 0, 0, (int)MathHelper.Clamp((float)showStartup * 3, 0, 255)), center: true);
                 }
                 if (c.A > 0)
                 {
@@ -912,14 +909,14 @@ namespace Hover
 
         public void ToggleFullscreen()
         {
-            int displayWidth = SystemInformation.PrimaryMonitorSize.Width;
-            int displayHeight = SystemInformation.PrimaryMonitorSize.Height;
+            int displayWidth = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Width;
+            int displayHeight = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
             // A borderless window means full screen; going back to windowed centres the game size
             // on the primary monitor.
-            if (form.FormBorderStyle == FormBorderStyle.None)
+            if (Window.IsBorderless)
             {
-                form.Location = new System.Drawing.Point(displayWidth / 2 - GameRes.X / 2, displayHeight / 2 - GameRes.Y / 2);
-                form.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Sizable;
+                Window.Position = new Point(displayWidth / 2 - GameRes.X / 2, displayHeight / 2 - GameRes.Y / 2);
+                Window.IsBorderless = false;
                 graphics.PreferredBackBufferWidth = GameRes.X;
                 graphics.PreferredBackBufferHeight = GameRes.Y;
                 graphics.ApplyChanges();
@@ -927,11 +924,11 @@ namespace Hover
             }
             else
             {
-                form.FormBorderStyle = FormBorderStyle.None;
-                form.Location = new System.Drawing.Point(0, 0);
+                Window.IsBorderless = true;
                 graphics.PreferredBackBufferWidth = displayWidth;
                 graphics.PreferredBackBufferHeight = displayHeight;
                 graphics.ApplyChanges();
+                Window.Position = new Point(0, 0);
             }
         }
 

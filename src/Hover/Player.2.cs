@@ -1,11 +1,7 @@
 using System;
-using Ward;
-using Ward.X;
-using Ward.X.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using System.Windows.Forms;
 
 /// <summary>
 /// The values are distinct bits, so directions combine with bitwise OR; None is zero and means no
