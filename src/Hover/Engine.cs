@@ -359,7 +359,7 @@ namespace Hover
                 {
                     if (fetchScore)
                     {
-                        string url = "http://highscores.prirotra.com/index.php?showscores=hover&getlist&limit=10&max";
+                        string url = highscoreUrl + "index.php?showscores=" + gamename + "&getlist&limit=10&max";
                         string response = GetWebResponse(url);
                         string[] s = response.Split('\n');
                         highscore = "";
@@ -380,7 +380,7 @@ namespace Hover
                         highscoreper = "";
                         // GetName strips everything but letters, digits, spaces and hyphens before
                         // the name goes into the query string.
-                        url = "http://highscores.prirotra.com/index.php?showscores=hover&getlist&best=" + GetName();
+                        url = highscoreUrl + "index.php?showscores=" + gamename + "&getlist&best=" + GetName();
                         response = GetWebResponse(url);
                         s = response.Split('\n');
                         foreach (string i in s)
@@ -391,7 +391,7 @@ namespace Hover
                                 highscoreper += string.Format("{0} ({1})", st[1], st[2]); break;
                             }
                         } 
-                        url = "http://highscores.prirotra.com/index.php?stats=hover&name=" + GetName() + "&version=" + VersionHS;
+                        url = highscoreUrl + "index.php?stats=" + gamename + "&name=" + GetName() + "&version=" + VersionHS;
                         response = GetWebResponse(url);
                         // The stats reply is split on "<br>": element 0 is a header, 1 to 6 are
                         // numbers shown on the death screen, and an optional element 7 holds news
@@ -452,7 +452,7 @@ namespace Hover
                         submitScore = false;
                         // Mode is always sent as 0; the name, score, custom and time values are
                         // put into the URL as they were set.
-                        string url = "http://highscores.prirotra.com/index.php?insertscore=hover&version=" + VersionHS + "&mode=" + (0) + "&name=" + subName + "&score=" + subScore + "&custom=" + subCustom + "&time=" + subTime;
+                        string url = highscoreUrl + "index.php?insertscore=" + gamename + "&version=" + VersionHS + "&mode=" + (0) + "&name=" + subName + "&score=" + subScore + "&custom=" + subCustom + "&time=" + subTime;
                         GetWebResponse(url);
                         fetchScore = true;
                     }
@@ -898,7 +898,7 @@ namespace Hover
             Uri uri;
             if (Uri.TryCreate(link, UriKind.Absolute, out uri)
                 && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
-                System.Diagnostics.Process.Start(uri.AbsoluteUri);
+                System.Diagnostics.Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
         }
 
         void chatText(string str, Vector2 pos, Color color)
@@ -973,7 +973,11 @@ namespace Hover
             PlaySound("bomb4");
         }
 
-        const string highscoreUrl = "http://highscores.prirotra.com/";
+        /// <summary>
+        /// The highscore server's address, ending in a slash; the environment variable
+        /// HOVER_HIGHSCORE_URL points it at another server.
+        /// </summary>
+        internal static string highscoreUrl = Environment.GetEnvironmentVariable("HOVER_HIGHSCORE_URL") ?? "http://highscores.prirotra.com/";
         const string gamename = "hover";
 
 

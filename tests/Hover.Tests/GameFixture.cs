@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -22,9 +24,12 @@ namespace Hover.Tests
         static readonly List<Keys> keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         internal Engine Engine;
+        internal HighscoreServer.Server Highscores = new HighscoreServer.Server(FreePort(), new[] { "1\t2026-12-01\tNEWS\tA new level is out\thttp://example.com/news" });
 
         public GameFixture()
         {
+            Highscores.Start();
+            Engine.highscoreUrl = Highscores.Url;
             new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); }) { IsBackground = true }.Start();
             Run(() =>
             {
@@ -61,10 +66,35 @@ namespace Hover.Tests
             });
         }
 
+        /// <summary>
+        /// Waits up to ten seconds for the highscore workers, which run on threads of their own.
+        /// </summary>
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        internal T Field<T>(string name)
+        {
+            return (T)typeof(Engine).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Engine);
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public void Dispose()
         {
             Run(() => Engine.Dispose());
             work.CompleteAdding();
+            Highscores.Stop();
         }
     }
 
