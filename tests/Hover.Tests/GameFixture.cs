@@ -78,7 +78,17 @@ namespace Hover.Tests
 
         internal T Field<T>(string name)
         {
-            return (T)typeof(Engine).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Engine);
+            return FieldOf<T>(Engine, name);
+        }
+
+        internal T FieldOf<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        internal void SetField(string name, object value)
+        {
+            typeof(Engine).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Engine, value);
         }
 
         public static int FreePort()

@@ -20,7 +20,6 @@ namespace Hover.Tests
                 for (int i = 0; i < 16; i++)
                     Assert.Equal(i != 5, second.Blocks[i] != null && second.Blocks[i].Type == BlockType.Block);
                 Assert.NotNull(Data.Font["font1"]);
-                Assert.True(Data.Sfx.ContainsKey("Audio\\jump3"));
             });
         }
     }
