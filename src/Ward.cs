@@ -269,15 +269,14 @@ public static class Ward
         RegistryPath = registryPath;
         regKeyWatches = Registry.CurrentUser.CreateSubKey(registryPath);
         
-        // Reads ItemVisible before the registry values below are loaded.
-        if (ItemVisible[0])
-            active = true;
-
         regKey = Registry.CurrentUser.CreateSubKey("Software\\prirotra\\Ward\\");
         // Visibility for each panel is loaded from the registry. The main overlay defaults to
         // hidden and every sub-panel defaults to shown.
         for (int i = 0; i < ItemCount; i++)
             ItemVisible[i] = Convert.ToBoolean(regKey.GetValue(((Items)i).ToString(), i == 0 ? false : true));
+        // An overlay left visible in the registry starts active.
+        if (ItemVisible[0])
+            active = true;
         object obj = regKey.GetValue("watchHides");
         if (obj != null)
         {

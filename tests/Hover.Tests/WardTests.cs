@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+namespace Hover.Tests
+{
+    /// <summary>
+    /// Ward's registry is the stand-in's file under the user's home, here a home of the test's own.
+    /// </summary>
+    public class WardTests : IDisposable
+    {
+        readonly string home = Directory.CreateTempSubdirectory().FullName;
+        readonly string realHome = Environment.GetEnvironmentVariable("HOME");
+
+        public WardTests()
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            Ward.Initialize("Software\\HoverTests\\");
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("HOME", realHome);
+        }
+
+        [Fact]
+        public void AWatchIsMadeUpdatedAndReplacedByAnotherType()
+        {
+            Ward.xWatchInt made = Ward.Watch("Test.value", 5);
+            Assert.Same(made, Ward.Watch("Test.value", 7));
+            Assert.Equal(7, made.Value);
+            Ward.xWatchString replaced = Ward.Watch("Test.value", "seven");
+            Assert.Equal("seven", replaced.Value);
+            Ward.RemoveWatch("Test.value");
+        }
+
+        [Fact]
+        public void ShowFiltersWinOverHideFilters()
+        {
+            Ward.xWatchInt one = Ward.Watch("Filter.one", 1), two = Ward.Watch("Filter.two", 2);
+            Ward.HideWatch("FILTER");
+            Assert.False(one.Visible || two.Visible);
+            Ward.ShowWatch("two");
+            Assert.False(one.Visible);
+            Assert.True(two.Visible);
+
+            Ward.ShowWatch("filter");
+            Ward.HideWatch("two");
+            Ward.RemoveWatch("Filter.one");
+            Ward.RemoveWatch("Filter.two");
+        }
+
+        [Fact]
+        public void CountsGoByLowerCasedNamesAndAddedAmountsOnlyWhileActive()
+        {
+            var counters = (Dictionary<string, TwoInts>)typeof(Ward).GetField("Counters", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Ward.Count("Hits");
+            Ward.Count("hits");
+            Assert.Equal(2, counters["hits"].One);
+            Ward.Active = false;
+            Ward.Count("Hits", 5);
+            Assert.Equal(2, counters["hits"].One);
+            Ward.Active = true;
+            Ward.Count("HITS", 5);
+            Ward.Active = false;
+            Assert.Equal(7, counters["hits"].One);
+        }
+
+        [Fact]
+        public void LogSkipsSeenMessagesOnlyWhenAsked()
+        {
+            int logged = 0;
+            LogEvent count = (msg, type) => logged++;
+            Ward.OnLog += count;
+            Ward.Log("once");
+            Ward.Log("once", true);
+            Ward.Log("once");
+            Ward.Log("fresh", Ward.LogType.GeneralEvent, true);
+            Ward.OnLog -= count;
+            Assert.Equal(3, logged);
+            Assert.Throws<ArgumentNullException>(() => Ward.Log(""));
+        }
+
+        [Fact]
+        public void AWatchKeptInTheRegistryHasItsValueWhenMadeAgain()
+        {
+            Ward.xWatchFloat kept = Ward.Watch("Kept.speed", 1f, 0, 10, null, true);
+            kept.EditAdd();
+            Ward.RemoveWatch("Kept.speed");
+            Assert.Equal(1.02f, Ward.Watch("Kept.speed", 1f, 0, 10, null, true).Value);
+            Assert.Contains("\tKept.speed\t1.02", File.ReadAllText(Path.Combine(home, ".ward-registry")));
+            Ward.RemoveWatch("Kept.speed");
+        }
+    }
+}
