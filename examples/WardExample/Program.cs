@@ -4,7 +4,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
 using Tools;
 
 class WardExample : Game
@@ -45,8 +44,6 @@ class WardExample : Game
 
     protected override void Update(GameTime gameTime)
     {
-        if (Keyboard.GetState().IsKeyDown(Keys.Escape))
-            Exit();
         updateTimer.Start();
         Angle = (Angle + speed * (float)gameTime.ElapsedGameTime.TotalSeconds) % MathHelper.TwoPi;
         Vector2 tip = center + new Vector2((float)Math.Cos(Angle), (float)Math.Sin(Angle)) * 100;
