@@ -50,7 +50,7 @@ namespace Hover
         public override void Draw(GameTime gameTime)
         {
             int w = sceneRenderTarget.Width / 2, h = sceneRenderTarget.Height / 2;
-            if (bright == null || bright.Width != w || bright.Height != h)
+            if (bright == null)
             {
                 bright = new RenderTarget2D(GraphicsDevice, w, h);
                 blurred = new RenderTarget2D(GraphicsDevice, w, h);
