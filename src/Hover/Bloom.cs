@@ -24,13 +24,6 @@ namespace Hover
             AlphaSourceBlend = Blend.Zero,
             AlphaDestinationBlend = Blend.One
         };
-        static readonly BlendState add = new BlendState
-        {
-            ColorSourceBlend = Blend.One,
-            ColorDestinationBlend = Blend.One,
-            AlphaSourceBlend = Blend.One,
-            AlphaDestinationBlend = Blend.One
-        };
 
         SpriteBatch sb;
         Texture2D pixel;
@@ -75,10 +68,10 @@ namespace Hover
             GraphicsDevice.SetRenderTarget(null);
             GraphicsDevice.Clear(Color.Black);
             Rectangle window = new Rectangle(0, 0, GraphicsDevice.PresentationParameters.BackBufferWidth, GraphicsDevice.PresentationParameters.BackBufferHeight);
-            sb.Begin(SpriteSortMode.Deferred, add, SamplerState.PointClamp, null, null);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.Additive, SamplerState.PointClamp, null, null);
             drawScaled(sceneRenderTarget, window, Settings.BaseIntensity);
             sb.End();
-            sb.Begin(SpriteSortMode.Deferred, add, SamplerState.LinearClamp, null, null);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.Additive, SamplerState.LinearClamp, null, null);
             drawScaled(bright, window, bloomScale);
             sb.End();
 
@@ -98,7 +91,7 @@ namespace Hover
 
             GraphicsDevice.SetRenderTarget(target);
             GraphicsDevice.Clear(Color.Black);
-            sb.Begin(SpriteSortMode.Deferred, add, SamplerState.PointClamp, null, null);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.Additive, SamplerState.PointClamp, null, null);
             for (int i = -blurRadius; i <= blurRadius; i++)
                 sb.Draw(source, direction * i, new Color(new Vector3(weights[i + blurRadius] / total)));
             sb.End();
