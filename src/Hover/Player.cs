@@ -347,6 +347,7 @@ namespace Hover
             SourceRec = recAlive;
             Velocity = Vector2.Zero;
             Position = StartPos;
+            fallStart = StartPos.Y;
             fuel = fuelMax;
             Bombs = 3;
         }

@@ -336,6 +336,17 @@ namespace Hover.Tests
             Level before = get(() => Level.S);
             game.Frames(1, Keys.E);
             Assert.NotSame(before, get(() => Level.S));
+
+            // E while high on the jetpack: the new level's fall counts from the start, not from up there.
+            play();
+            game.Frames(1, Keys.Space);
+            game.Frames(3);
+            game.Frames(120, Keys.Up);
+            Assert.True(get(() => Player.S.fallStart) < 163 - Player.fallDeath);
+            game.Frames(1, Keys.E);
+            game.Frames(60);
+            Assert.True(get(() => Player.S.Alive));
+            Assert.Equal(0, get(() => Engine.Score));
         }
 
         void type(params Keys[][] presses)
