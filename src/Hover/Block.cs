@@ -143,13 +143,14 @@ namespace Hover
         public override void Update()
         {
             // Dead counts down frames after death so the death sprite shows briefly; at zero the
-            // cell is cleared.
+            // cell is cleared, unless a fallen block's replacement holds it.
             if (Dead > 0)
             {
                 Dead--;
                 if (Dead == 0)
                 {
-                    Parent.Blocks[GridX] = null;
+                    if (Parent.Blocks[GridX] == this)
+                        Parent.Blocks[GridX] = null;
                     return;
                 }
             }

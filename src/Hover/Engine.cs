@@ -414,15 +414,18 @@ namespace Hover
                         hsStats = s;
 
                         // msgsThreaded is filled on this worker thread and copied into msgs by
-                        // Draw on the game thread.
-                        msgsThreaded.Clear();
-                        if (s.Length >= 8)
+                        // Draw on the game thread, each under its lock.
+                        lock (msgsThreaded)
                         {
-                            // News messages are five tab-separated fields each; a trailing partial
-                            // group is dropped by the i + 4 bound.
-                            s = s[7].Split('\t');
-                            for (int i = 0; i + 4 < s.Length; i += 5)
-                                msgsThreaded.Add(new OnlineMessage(s[i], s[i + 1], s[i + 2], s[i + 3], s[i + 4]));
+                            msgsThreaded.Clear();
+                            if (s.Length >= 8)
+                            {
+                                // News messages are five tab-separated fields each; a trailing
+                                // partial group is dropped by the i + 4 bound.
+                                s = s[7].Split('\t');
+                                for (int i = 0; i + 4 < s.Length; i += 5)
+                                    msgsThreaded.Add(new OnlineMessage(s[i], s[i + 1], s[i + 2], s[i + 3], s[i + 4]));
+                            }
                         }
 
                         hsFail = 0;
@@ -589,13 +592,15 @@ namespace Hover
                 }
                 if (editingName)
                 {
-                    // Keys are read only on frames where the keyboard state changed, so a held key
-                    // adds one character rather than one per frame.
+                    // Keys are read only on frames where the keyboard state changed, and only
+                    // those just pressed, so a held key adds one character rather than one per
+                    // frame or one per other key pressed.
                     if (Input.kb != Input.kbLast)
                     {
                         Keys[] tst = Input.kb.GetPressedKeys();
                         foreach (Keys k in tst)
                         {
+                            if (Input.kbLast.IsKeyDown(k)) continue;
                             string kstr = k.ToString();
                             // Single-letter key names are letters; Shift keeps them upper case,
                             // otherwise they are lowered. The name is capped at 16 characters.
@@ -742,7 +747,8 @@ namespace Hover
                     // Draw works on a copy of the message list to avoid iterating the list the
                     // worker rebuilds.
                     msgs.Clear();
-                    msgs.AddRange(msgsThreaded);
+                    lock (msgsThreaded)
+                        msgs.AddRange(msgsThreaded);
                     if (msgs.Count > 0)
                     {
                         for (int i = 0; i < Math.Min(2, msgs.Count); i++)

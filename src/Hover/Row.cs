@@ -136,14 +136,14 @@ namespace Hover
                     if (bellow != null)
                     {
                         // Artifacts spawn in order, each once the row is deeper than its listed
-                        // depth; a fuel roll on the same cell may replace it.
+                        // depth; a fuel roll on the same cell is then dropped.
                         if (Level.S.artifactsSpawned < Engine.artifactDepths.Length && 
                             RowNum > Engine.artifactDepths[Level.artifactsSpawned])
                         {
                             Blocks[i] = new Block(this, BlockType.Artifact + Level.artifactsSpawned, i);
                             Level.artifactsSpawned++;
                         }
-                        if (Level.Rnd.NextDouble() > Level.SpawnFuel(RowNum))
+                        if (Level.Rnd.NextDouble() > Level.SpawnFuel(RowNum) && Blocks[i] == null)
                             Blocks[i] = new Block(this, BlockType.Fuel, i);
                     }
                 }

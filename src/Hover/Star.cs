@@ -23,9 +23,9 @@ namespace Hover
         public void Spawn()
         {
             this.xvel = (float)Engine.Rnd.NextDouble() * 0.05f;
-            // Faster stars are brighter: base brightness is 150 to about 259, which can overflow a
-            // byte; an unchecked cast wraps it to a dim value.
-            this.strBase = (byte)(Engine.Rnd.Next(100) + 150 + xvel * 200);
+            // Faster stars are brighter: base brightness is 150 to about 259, held at 255 so the
+            // byte does not wrap.
+            this.strBase = (byte)MathHelper.Min(255, Engine.Rnd.Next(100) + 150 + xvel * 200);
             this.strength = strBase;
             // Stars spawn in a band from 2 screens above the top to 1 screen above, minus 30
             // pixels.
@@ -37,7 +37,7 @@ namespace Hover
             // A random twinkle sets full brightness, which then fades by 10 per frame back toward
             // the base.
             if (Engine.Rnd.NextDouble() > 0.99f) this.strength = 255;
-            if (this.strength >= strBase) this.strength -= 10;
+            if (this.strength > strBase) this.strength = (byte)MathHelper.Max(strBase, this.strength - 10);
             pos.X -= xvel;
             if (pos.X < 0) Spawn();
         }

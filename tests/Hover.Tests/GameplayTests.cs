@@ -169,6 +169,16 @@ namespace Hover.Tests
                 last = artifact.Value;
             }
             Assert.NotEmpty(artifacts);
+
+            // This level's fuel roll falls on the cell of its third artifact, made as the camera
+            // comes down to row 40; the artifact stays.
+            game.Run(() =>
+            {
+                game.Engine.StartLevel(34);
+                Engine.CamPos.Y = 1000;
+                Level.S.Update();
+                Assert.Equal(3, Level.S.Rows.SelectMany(r => r.Blocks).Count(b => b != null && b.Type >= BlockType.Artifact));
+            });
         }
 
         [Fact]
@@ -265,6 +275,15 @@ namespace Hover.Tests
             block(0, 6, BlockType.BombPack);
             game.Frames(2);
             Assert.Equal(6, get(() => Player.S.Bombs));
+
+            // One that falls onto rock shatters and leaves the ceiling spike that took its cell.
+            game.Run(() =>
+            {
+                new Block(Level.S.Rows[1], BlockType.Block, 3);
+                new Block(Level.S.Rows[0], BlockType.Stalagtite, 3).FallStalagtite();
+            });
+            game.Frames(10);
+            Assert.Equal(BlockType.SpikesCeeling, get(() => Level.S.Rows[0].Blocks[3]?.Type));
         }
 
         DeathReason? fate(int frames)
