@@ -20,10 +20,11 @@ public static class Ward
     {
         SpriteBatch sb;
 
-        public SpritebatchComponent(Game game, SpriteBatch spritebatch, GraphicsDevice gd, string fontPath = "Common/Fonts/default", string registryPath = "Software/prirotra/Debug/")
+        public SpritebatchComponent(Game game, SpriteBatch spritebatch, GraphicsDevice gd, string fontPath = "Common/Fonts/default", string registryPath = "Software\\prirotra\\Debug\\")
             : base(game)
         {
             compConstructor(gd, fontPath, registryPath);
+            InstanceSpritebatchComponent = this;
             sb = spritebatch;
         }
         public override void Initialize()
@@ -716,7 +717,7 @@ public static class Ward
                         if (w.DrawsSlider)
                         {
                             int add = 0;
-                            if (i == selWatch)
+                            if (i == xWatch.editIndex)
                                 add = 100;
                             if (sb != null)
                                 sb.Draw(Pixel, new Rectangle(40, (int)(leftBot + fontHeight * 2 + i * fontHeight + 1), (int)(sliderWidth * w.SliderValue) + (add), (int)fontHeight - 2), CoolColor(i));
@@ -766,9 +767,8 @@ public static class Ward
                 ColumnLeft = false;
                 Sb.AppendLine(ItemStr[(int)Item]);
                 Sb.AppendLine();
-                // Shows the newest 20 log lines (ItemSpacing is reused as the count), newest
-                // first. LogViewLength is not read here.
-                for (int i = log.Count - 1; i >= Math.Max(0, log.Count - ItemSpacing); i--)
+                // Shows the newest LogViewLength log lines, newest first.
+                for (int i = log.Count - 1; i >= Math.Max(0, log.Count - LogViewLength); i--)
                 {
                     Sb.Append(Indent);
                     Sb.AppendLine(log[i].Msg);
@@ -783,6 +783,7 @@ public static class Ward
                 Sb.Append(ItemStr[(int)Item]);
                 stringBar = Sb.ToString();
                 pos = itemPos(20, sbSize);
+                pos.Y *= -1;
                 if (sb != null)
                 {
                     sb.DrawString(font, stringBar, pos, Color.White);
@@ -827,10 +828,10 @@ public static class Ward
                 Sb.Append(ItemStr[(int)Item]);
                 Sb.Append(" (");
                 // One-based display range. For example, with 50 objects, scroll 30 and page 20 the
-                // label reads "1 to 21 of 50".
+                // label reads "1 to 20 of 50".
                 Sb.Append(Math.Max(0, NetObjList.Count - NetObjScroll - NetObjDrawLen) + 1);
                 Sb.Append(" to ");
-                Sb.Append(NetObjList.Count - NetObjScroll + 1);
+                Sb.Append(NetObjList.Count - NetObjScroll);
                 Sb.Append(" of ");
                 Sb.Append(NetObjList.Count);
                 Sb.AppendLine(")");
@@ -896,7 +897,7 @@ public static class Ward
         if (watchHides.Contains(match) || string.IsNullOrEmpty(match))
             return;
         // Hiding a pattern that is in the show list only removes it from that list and does not
-        // add it to the hide list. Visibility is not re-evaluated in this branch.
+        // add it to the hide list. Visibility is then re-evaluated.
         if (watchShows.Contains(match))
         {
             watchShows.Remove(match);
@@ -908,6 +909,8 @@ public static class Ward
                     Sb.Append(" ");
             }
             regKey.SetValue("watchShows", Sb.ToString());
+            foreach (KeyValuePair<string, xWatch> kv in Watches)
+                checkWatchVisible(kv.Value);
         }
         else
         {
@@ -931,7 +934,7 @@ public static class Ward
             return;
         match = match.ToLower();
         // Showing a pattern that is in the hide list only removes it from that list. Watches are
-        // not re-checked here, so they pick up the change when their visibility is next evaluated.
+        // then re-checked.
         if (watchHides.Contains(match))
         {
             watchHides.Remove(match);
@@ -943,6 +946,8 @@ public static class Ward
                     Sb.Append(" ");
             }
             regKey.SetValue("watchHides", Sb.ToString());
+            foreach (KeyValuePair<string, xWatch> kv in Watches)
+                checkWatchVisible(kv.Value);
         }
         else if (!watchShows.Contains(match))
         {
@@ -1161,7 +1166,7 @@ public static class Ward
         if (member == null)
         {
             member = obj.GetType().GetField(fieldOrPropertyName);
-            type = (member as FieldInfo).FieldType;
+            type = (member as FieldInfo)?.FieldType;
         }
         else
             type = (member as PropertyInfo).PropertyType;
@@ -1224,7 +1229,7 @@ public static class Ward
         else if (type == typeof(Vector3))
             return WatchDynamic(name, () => (Vector3)memberGet(member, obj), (f) => memberSet(member, obj, f), valueFormat, saveLoadToRegistry);
         else
-            return WatchDynamic(name, () => memberGet(member, obj).ToString(), (f) => memberSet(member, obj, f), saveLoadToRegistry);
+            return WatchDynamic(name, () => Convert.ToString(memberGet(member, obj)), (f) => memberSet(member, obj, f), saveLoadToRegistry);
 
     }
 
@@ -1440,6 +1445,7 @@ public static class Ward
             Sb.Append(" (");
             Sb.Append(Math.Round(TotalInnertia, 1).ToString("0.0"));
             Sb.Append("ms)");
+            sb.DrawString(font, Sb, Position + new Vector2(graph.Width + 4, 0), Color.White);
             int index = 0;
             foreach (TextColorValue tcv in SlowList)
             {
@@ -1453,10 +1459,11 @@ public static class Ward
                 Sb.Append(tcv.Text);
                 Sb.Append(" ");
                 Sb.Append(per.ToString("00.0%"));
-                Sb.Append("% (");
+                Sb.Append(" (");
                 Sb.Append(tcv.Value.ToString("0.0"));
                 Sb.Append("ms)");
                 count++;
+                sb.DrawString(font, Sb, Position + new Vector2(graph.Width + 4, count * font.LineSpacing), tcv.Color);
             }
             if(ItemVisible[(int)Items.LoadingThreading])
                 graph.Draw(sb);
@@ -1898,11 +1905,11 @@ public static class Ward
             if (Get != null)
             {
                 T value = Get.Invoke();
-                // Reading Value calls the getter again. The values are compared boxed, so equal
-                // values never trigger a save.
-                if (!object.Equals(Value, value))
+                // Compared boxed with the kept value (reading Value would call the getter again),
+                // so only a changed value is kept and saved, without being set back.
+                if (!object.Equals(val, value))
                 {
-                    Value = value;
+                    val = value;
                     if (LoadedFromRegistry)
                         saveToReg(regKeyWatches);
                 }

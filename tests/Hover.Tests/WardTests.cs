@@ -1,21 +1,31 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Hover.Tests
 {
     /// <summary>
     /// Ward's registry is the stand-in's file under the user's home, here a home of the test's own.
+    /// The game's graphics device draws the panels.
     /// </summary>
+    [Collection("Game")]
     public class WardTests : IDisposable
     {
         readonly string home = Directory.CreateTempSubdirectory().FullName;
         readonly string realHome = Environment.GetEnvironmentVariable("HOME");
+        readonly GameFixture game;
 
-        public WardTests()
+        public class Holder { public string Text; }
+
+        public WardTests(GameFixture game)
         {
+            this.game = game;
             Environment.SetEnvironmentVariable("HOME", home);
             Ward.Initialize("Software\\HoverTests\\");
         }
@@ -34,6 +44,10 @@ namespace Hover.Tests
             Ward.xWatchString replaced = Ward.Watch("Test.value", "seven");
             Assert.Equal("seven", replaced.Value);
             Ward.RemoveWatch("Test.value");
+
+            // A member holding null is read as such every update.
+            Ward.WatchVariable("Test", new Holder(), "Text").UpdateValue();
+            Ward.RemoveWatch("Test.Text");
         }
 
         [Fact]
@@ -46,8 +60,11 @@ namespace Hover.Tests
             Assert.False(one.Visible);
             Assert.True(two.Visible);
 
-            Ward.ShowWatch("filter");
+            // Taking a filter back re-checks the watches.
             Ward.HideWatch("two");
+            Assert.False(two.Visible);
+            Ward.ShowWatch("filter");
+            Assert.True(one.Visible && two.Visible);
             Ward.RemoveWatch("Filter.one");
             Ward.RemoveWatch("Filter.two");
         }
@@ -81,6 +98,34 @@ namespace Hover.Tests
             Ward.OnLog -= count;
             Assert.Equal(3, logged);
             Assert.Throws<ArgumentNullException>(() => Ward.Log(""));
+        }
+
+        [Fact]
+        public void AGraphWritesItsTimesBesideIt()
+        {
+            game.Run(() =>
+            {
+                GraphicsDevice gd = game.Engine.GraphicsDevice;
+                typeof(Ward).GetField("graphics", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, gd);
+                Ward.SetGraph("Frame", 16, 40, 20, false, Color.Transparent);
+                Ward.CreateTimer("Frame", "Work").LatestTime = 8;
+                object graph = ((IDictionary)typeof(Ward).GetField("Timers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["Frame"];
+                graph.GetType().GetMethod("Update").Invoke(graph, null);
+
+                RenderTarget2D target = new RenderTarget2D(gd, 200, 40);
+                gd.SetRenderTarget(target);
+                gd.Clear(Color.Transparent);
+                SpriteBatch sb = new SpriteBatch(gd);
+                sb.Begin();
+                graph.GetType().GetMethod("Draw").Invoke(graph, new object[] { sb, Engine.font1 });
+                sb.End();
+                gd.SetRenderTarget(null);
+                Color[] pixels = new Color[200 * 40];
+                target.GetData(pixels);
+                // The graph's name and total, and under them the timer's line.
+                Assert.Contains(pixels.Where((c, i) => i % 200 > 44 && i / 200 < Engine.font1.LineSpacing), c => c.A > 0);
+                Assert.Contains(pixels.Where((c, i) => i % 200 > 44 && i / 200 > Engine.font1.LineSpacing), c => c.A > 0);
+            });
         }
 
         [Fact]
