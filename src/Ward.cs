@@ -74,7 +74,7 @@ public static class Ward
     /// Setting true also makes the overlay active, but this setter, unlike SetVisible, does not
     /// save to the registry.
     /// </summary>
-    public static bool Visible { get { return ItemVisible[(int)Items.Ward]; } set { ItemVisible[(int)Items.Ward] = value; if (ItemVisible[0]) active = true; } }
+    public static bool Visible { get { return ItemVisible[(int)Items.Ward]; } set { ItemVisible[(int)Items.Ward] = value; if (ItemVisible[(int)Items.Ward]) active = true; } }
     public static bool Active { get { return active; } set { active = value; } }
     /// <summary>
     /// Tries the current culture first, then again with '.' replaced by ',' for comma-decimal
@@ -101,8 +101,8 @@ public static class Ward
                                              Keys.F8,
                                              Keys.F9,
                                              Keys.F10,};
-    static string fs = Keys.F12 + "+"; 
-    static string[] ItemStr = new string[] { "WARD || Disable: " + Keys.F1 + " || Hide: " + ItemKeys[0] + " || Objects: " + fs + ItemKeys[8], 
+    static string fs = FunctionKey + "+"; 
+    static string[] ItemStr = new string[] { "WARD || Disable: " + WardDisable + " || Hide: " + ItemKeys[0] + " || Objects: " + fs + ItemKeys[8], 
                                              "Watches (" + fs + ItemKeys[1] + "): ", 
                                              "Counters Total/AvgFrame/Frame (" + fs + ItemKeys[2] + "): ", 
                                              "Log (" + fs + ItemKeys[3] + "): ",  
@@ -147,18 +147,18 @@ public static class Ward
     static void handleInput()
     {
         // The plain F1 key toggles the overlay. F12+F1 disables it completely.
-        if (keyPressed(ItemKeys[0]) && !keyDown(Keys.F12))
-            SetVisible(Items.Ward, !ItemVisible[0]);
+        if (keyPressed(ItemKeys[0]) && !keyDown(FunctionKey))
+            SetVisible(Items.Ward, !ItemVisible[(int)Items.Ward]);
 
         if (Visible)
         {
-            if (keyDown(Keys.F12))
+            if (keyDown(FunctionKey))
             {
                 for (int i = 1; i < ItemCount; i++)
                     if (keyPressed(ItemKeys[i]))
                         SetVisible((Items)i, !ItemVisible[i]);
 
-                if (keyPressed(Keys.F1))
+                if (keyPressed(WardDisable))
                 {
                     Active = false;
                     SetVisible(Items.Ward, false);
@@ -276,7 +276,7 @@ public static class Ward
         for (int i = 0; i < ItemCount; i++)
             ItemVisible[i] = Convert.ToBoolean(regKey.GetValue(((Items)i).ToString(), i == 0 ? false : true));
         // An overlay left visible in the registry starts active.
-        if (ItemVisible[0])
+        if (ItemVisible[(int)Items.Ward])
             active = true;
         object obj = regKey.GetValue("watchHides");
         if (obj != null)
@@ -364,7 +364,7 @@ public static class Ward
             }
             fpsCounter++;
 
-            if (ItemVisible[2])
+            if (ItemVisible[(int)Items.Counters])
             {
                 CountersSorted.Clear();
                 // The middle figure is the total count divided by elapsed seconds and multiplied
@@ -374,13 +374,13 @@ public static class Ward
                      CountersSorted.Add(kv.Key + " : " + kv.Value.One + " / " + (kv.Value.One / totalTimeSeconds * 0.0166667).ToString("#####0.00") + " / " + kv.Value.Two);
                 sortCounters();
             }
-            if (ItemVisible[1])
+            if (ItemVisible[(int)Items.Watch])
             {
                 foreach (KeyValuePair<string, xWatch> kv in Watches)
                     kv.Value.UpdateValue();
                 sortWatches();
             }
-            if (ItemVisible[4])
+            if (ItemVisible[(int)Items.Timers])
             {
                 foreach (KeyValuePair<string, TimerGraph> kv in Timers)
                 {
@@ -436,7 +436,7 @@ public static class Ward
 
         // Typed characters are always added to InputText. They also go to the selected watch, but
         // only while F12 is held with the overlay visible.
-        if (Visible && keyDown(Keys.F12) && xWatch.editIndex >= 0 && xWatch.editIndex < WatchesSorted.Count)
+        if (Visible && keyDown(FunctionKey) && xWatch.editIndex >= 0 && xWatch.editIndex < WatchesSorted.Count)
             WatchesSorted[xWatch.editIndex].EditChar(c);
     }
 

@@ -175,8 +175,8 @@ namespace Hover
                     Block b = new Block(Parent, BlockType.SpikesCeeling, GridX);
                     b.SourceRec = new Rectangle(128, 0, 32, 16);
                 }
-                // Falls with 0.2 px/frame acceleration capped at 3 px/frame.
-                Velocity.Y = Math.Min(3, Velocity.Y + 0.2f);
+                // Falls with gravityItems acceleration capped at maxDownItem px/frame.
+                Velocity.Y = Math.Min(Player.maxDownItem, Velocity.Y + Player.gravityItems);
                 Position.Y += Velocity.Y;
                 if (Position.Y > Engine.CamPos.Y + 200)
                 {
@@ -224,7 +224,7 @@ namespace Hover
                 if (artifactID >= 0)
                     B += new Vector2(0, -12);
                 float dist = Vector2.DistanceSquared(P, B);
-                if (dist < 12 * 12)
+                if (dist < Player.ItemDistSq)
                 {
                     Die();
                 }
@@ -273,8 +273,8 @@ namespace Hover
             {
                 Dead = 1;
                 Engine.PlaySound("fuel");
-                // Each fuel pickup adds 60, capped at 180.
-                Player.S.fuel = Math.Min(180, Player.S.fuel + 60);
+                // Each fuel pickup adds fuelRefill, capped at fuelMax.
+                Player.S.fuel = Math.Min(Player.fuelMax, Player.S.fuel + Player.fuelRefill);
             }
             else if (artifactID >= 0)
             {

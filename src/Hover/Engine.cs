@@ -535,7 +535,7 @@ namespace Hover
 
             // Whole rows the player has descended below the scoring start; a row is one 32-pixel
             // tile, so a player 100 pixels below ScoreStart gives (int)(100/32) = 3.
-            int S = (int)((Player.S.Position.Y - Level.S.ScoreStart) / 32);
+            int S = (int)((Player.S.Position.Y - Level.S.ScoreStart) / TileSize);
             // Score only grows by rows newly passed since lastScoreRow, so moving back up and down
             // again never scores a row twice; it starts at 4, so the first four rows give no
             // points here.
@@ -546,7 +546,7 @@ namespace Hover
             }
             // Keeps Score at least the current depth in rows, so artifact bonuses add on top but
             // depth alone can never drop it below the rows reached.
-            if (Player.S.Alive) Score = (int)MathHelper.Max(Score, (int)((Player.S.Position.Y - Level.S.ScoreStart) / 32));
+            if (Player.S.Alive) Score = (int)MathHelper.Max(Score, (int)((Player.S.Position.Y - Level.S.ScoreStart) / TileSize));
             if (explodeTime > 0)
             {
                 explodeTime--;
@@ -795,10 +795,10 @@ namespace Hover
             {
                 if (f == 0 && Player.S.Alive)
                 {
-                    // The fuel bar width scales from fuel out of 180; full fuel fills the screen
+                    // The fuel bar width scales from fuel out of fuelMax; full fuel fills the screen
                     // width less 40 pixels. The black copy one pixel off is its shadow.
-                    sb.Draw(Pixel, new Vector2(GameRes.X / 2 + 1, GameRes.Y - 20 + 1), null, Color.Black, 0, new Vector2(0.5f, 0.5f), new Vector2((GameRes.X - 40) * (Player.S.fuel / 180.0f), 4), 0, 1);
-                    sb.Draw(Pixel, new Vector2(GameRes.X / 2, GameRes.Y - 20), null, Player.S.fuelColor, 0, new Vector2(0.5f, 0.5f), new Vector2((GameRes.X - 40) * (Player.S.fuel / 180.0f), 4), 0, 1);
+                    sb.Draw(Pixel, new Vector2(GameRes.X / 2 + 1, GameRes.Y - 20 + 1), null, Color.Black, 0, new Vector2(0.5f, 0.5f), new Vector2((GameRes.X - 40) * (Player.S.fuel / (float)Player.fuelMax), 4), 0, 1);
+                    sb.Draw(Pixel, new Vector2(GameRes.X / 2, GameRes.Y - 20), null, Player.S.fuelColor, 0, new Vector2(0.5f, 0.5f), new Vector2((GameRes.X - 40) * (Player.S.fuel / (float)Player.fuelMax), 4), 0, 1);
                     textShadowed("SCORE: " + Score + "\nBOMBS: " + Player.S.Bombs, new Vector2(10, 27), Color.Black, 1, font: font2);
                     if (artifactTime > 0)
                     {

@@ -40,7 +40,7 @@ namespace Hover
 
             startrow = new Row(this);
             // The second row is solid except column 5, the only gap down from the start.
-            for (int i = 0; i < 16; i++) if (i != 5) new Block(startrow, BlockType.Block, i);
+            for (int i = 0; i < startrow.Blocks.Length; i++) if (i != 5) new Block(startrow, BlockType.Block, i);
             startrow.Greens[5] = true;
             startrow.Initialize();
 

@@ -126,7 +126,7 @@ namespace Hover
             for (int i = 0; i < Blocks.Length; i++)
             {
                 // The first eight rows never get decorations or pickups.
-                if (RowNum < 9)
+                if (RowNum < Level.startingRowTraps)
                     continue;
 
                 var block = Blocks[i];
@@ -264,7 +264,7 @@ namespace Hover
                     {
                         // Landing on solid ground after falling 7 blocks (224px) or more kills the
                         // player.
-                        if (block.Type == BlockType.Block && Player.S.Position.Y - Player.S.fallStart >= 7 * 32)
+                        if (block.Type == BlockType.Block && Player.S.Position.Y - Player.S.fallStart >= Player.fallDeath)
                             player.Die(DeathReason.Fall);
                         if (block.Collides)
                             velocity.Y = B.Top - P.Bottom;
