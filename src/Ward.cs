@@ -168,13 +168,13 @@ public static class Ward
                 {
                     if (ms.ScrollWheelValue != msPrev.ScrollWheelValue)
                     {
-                        NetObjScroll += (int)((ms.ScrollWheelValue - msPrev.ScrollWheelValue) / 400.0f * (float)NetObjDrawLen);
+                        NetObjScroll += (int)((ms.ScrollWheelValue - msPrev.ScrollWheelValue) / 400.0f * NetObjDrawLen);
                         netUptNext = true;
                     }
                     if (lastNetObjCount < NetObjDrawLen || (lastNetObjCount != NetObjList.Count && NetObjScroll == lastNetObjCount - NetObjDrawLen))
                         NetObjScroll = NetObjList.Count - NetObjDrawLen;
 
-                    NetObjScroll = (int)MathHelper.Clamp((float)NetObjScroll, 0f, (float)(NetObjList.Count - NetObjDrawLen));
+                    NetObjScroll = MathHelper.Clamp(NetObjScroll, 0, NetObjList.Count - NetObjDrawLen);
                     lastNetObjCount = NetObjList.Count;
                 }
 
@@ -229,7 +229,7 @@ public static class Ward
                     // Turns the drag start height into a watch row. The watch panel has a header
                     // and a blank line (two font heights) plus a 1px slider offset.
                     float f = mouseStart.Y - lastWatchLeftBot - fontHeight * 2.0f - 1.0f;
-                    f /= (float)fontHeight;
+                    f /= fontHeight;
                     int i = (int)f;
 
                     if (i >= 0 && i < WatchesSorted.Count)
@@ -1333,13 +1333,12 @@ public static class Ward
             foreach (Timer t in Timers)
                 Total += t.LatestTime;
 
-            TextColorValue tcv;
             if (ActualTotal != null)
             {
                 // The "Missing" entry holds the part of ActualTotal that is not covered by the
                 // named timers.
                 if (ActualSlow == null)
-                    SlowList.Add(ActualSlow = tcv = new TextColorValue("Missing", new Color(100, 100, 100), ActualTotal.LatestTime, 0, 0));
+                    SlowList.Add(ActualSlow = new TextColorValue("Missing", new Color(100, 100, 100), ActualTotal.LatestTime, 0, 0));
                 ActualSlow.Value -= Total;
                 if(ActualTotal.LatestTime > 0)
                     RateSlow(ActualTotal, ActualSlow);
@@ -1351,7 +1350,7 @@ public static class Ward
                 // The entry is created lazily on the first update. It starts with a positive score
                 // (30) only if the timer already used more than 20% of full height.
                 if (t.SlowList == null)
-                    SlowList.Add(t.SlowList = tcv = new TextColorValue(t.Name, t.Color, t.LatestTime, 0, t.LatestTime / FullHeight > 0.2f ? 30 : -10));
+                    SlowList.Add(t.SlowList = new TextColorValue(t.Name, t.Color, t.LatestTime, 0, t.LatestTime / FullHeight > 0.2f ? 30 : -10));
                 RateSlow(t, t.SlowList);
             }
             SortList();
@@ -1403,7 +1402,7 @@ public static class Ward
         {
             // Converts milliseconds into a fraction of the graph's full height. For example, 8 ms
             // on a 16 ms graph gives 0.5.
-            float val = (float)(value / FullHeight);
+            float val = value / FullHeight;
             total += val;
             // Additive graphs stack each timer on top of the running sum of the earlier ones.
             // DrawMultiplier 2 halves the scale, so a stack that fills one full frame reaches
@@ -1498,7 +1497,7 @@ public static class Ward
             // Texture rows count down from the top, so the height is flipped. A value of 1.0 lands
             // in row 0 and a value of 0 is clamped into the bottom row (Height - 1).
             heightPixels = Height - heightPixels;
-            heightPixels = (int)MathHelper.Clamp((float)heightPixels, 0.0f, Height - 1);
+            heightPixels = MathHelper.Clamp(heightPixels, 0, Height - 1);
             // index is the current column. Writes land in the column Update has not yet uploaded
             // or advanced past.
             texData[heightPixels * Width + index] = color;
@@ -1520,9 +1519,8 @@ public static class Ward
                 }
                 else if (curr != latest && curr != BgColor)
                 {
-                    Color temp2 = texData[index2];
-                    texData[index2] = new Color((latest.R + temp2.R) / 2, (latest.G + temp2.G) / 2, (latest.B + temp2.B) / 2);
-                    latest = temp2;
+                    texData[index2] = new Color((latest.R + curr.R) / 2, (latest.G + curr.G) / 2, (latest.B + curr.B) / 2);
+                    latest = curr;
                 }
                 else
                     texData[index2] = latest;
@@ -1923,14 +1921,12 @@ public static class Ward
         protected abstract T editAdd();
         public override void EditAdd()
         {
-            T value = editAdd();
-            Value = value;
+            Value = editAdd();
         }
         protected abstract T editSubtract();
         public override void EditSubtract()
         {
-            T value = editSubtract();
-            Value = value;
+            Value = editSubtract();
         }
     }
 
@@ -2084,9 +2080,8 @@ public static class Ward
         {
             if (obj == null)
                 return;
-            int val = Convert.ToInt32(obj);
             // Stored integers outside 0-255 are clamped rather than wrapped.
-            Value = (byte)MathHelper.Clamp(val, 0, 255);
+            Value = (byte)MathHelper.Clamp(Convert.ToInt32(obj), 0, 255);
         }
     }
     public class xWatchBool : xWatchT<bool>
@@ -2108,7 +2103,7 @@ public static class Ward
             if (obj == null)
                 return;
             // Reads the 0/1 integer that saveToReg writes. Any non-zero value loads as true.
-            Value = Convert.ToInt16(obj) == 0 ? false : true;
+            Value = Convert.ToInt16(obj) != 0;
         }
         protected override void saveToReg(RegistryKey key)
         {
@@ -2149,7 +2144,7 @@ public static class Ward
             string[] split = obj.ToString().Split(' ');
             if (split.Length != 2)
                 return;
-            Value = new Point(Convert.ToInt32(split[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToInt32(split[1], System.Globalization.CultureInfo.InvariantCulture)); ;
+            Value = new Point(Convert.ToInt32(split[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToInt32(split[1], System.Globalization.CultureInfo.InvariantCulture));
         }
         protected override void saveToReg(RegistryKey key)
         {
@@ -2275,7 +2270,7 @@ public static class Ward
             string[] split = obj.ToString().Split(' ');
             if (split.Length != 2)
                 return;
-            Value = new Point2(Convert.ToInt32(split[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToInt32(split[1], System.Globalization.CultureInfo.InvariantCulture)); ;
+            Value = new Point2(Convert.ToInt32(split[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToInt32(split[1], System.Globalization.CultureInfo.InvariantCulture));
         }
         protected override void saveToReg(RegistryKey key)
         {

@@ -83,13 +83,12 @@ namespace Hover
 					// Offset moves the test point from the player's position toward the body's
 					// centre.
 					Vector2 posP = Player.S.Position + new Vector2(5, 18);
-					Vector2 pos = Position;
-					float distP = Vector2.DistanceSquared(posP, pos);
+					float distP = Vector2.DistanceSquared(posP, Position);
 					if (distP < playerKillDistSq)
 					{
 						Explode();
 						Player.S.Die(DeathReason.Bomb);
-						Ward.SetLine("bomb", posP, pos, Color.Red);
+						Ward.SetLine("bomb", posP, Position, Color.Red);
 					}
 				}
 				// Explode is guarded by Exploded, so several falling blocks in range all die while
@@ -99,8 +98,7 @@ namespace Hover
 					Block block = Block.FallingList[i];
 
 					Vector2 posB = block.Position + new Vector2(16, 16);
-					Vector2 pos = Position;
-					float dist = Vector2.DistanceSquared(posB, pos);
+					float dist = Vector2.DistanceSquared(posB, Position);
 					// 625 is 25 squared: a falling block within 25 px of its centre is hit, and
 					// the bomb snaps to that centre first.
 					if (dist < 625)
@@ -143,10 +141,10 @@ namespace Hover
 			// removal reaches two rows out.
 			for (int y = -2; y < 3; y++) //calculate new tiles
 			{
-				int checkedRow = (row + y);
+				int checkedRow = row + y;
 				// Row 0 is left without recalculation.
 				if (checkedRow >= 1 && checkedRow < Level.S.Rows.Count)
-					Level.S.Rows[(row + y)].CalcTiles();
+					Level.S.Rows[checkedRow].CalcTiles();
 			}
 
 			if (Engine.S.friend && Engine.S.chatIndex < Engine.helpTexts.Length)

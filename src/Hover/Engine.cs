@@ -180,7 +180,6 @@ namespace Hover
             Content.RootDirectory = "Data";
             Window.AllowUserResizing = true;
             IsMouseVisible = true;
-            IntPtr hWnd = this.Window.Handle;
             // The window starts windowed, so this first call switches to borderless full screen at
             // the primary monitor size.
             ToggleFullscreen();
@@ -259,7 +258,7 @@ namespace Hover
             particles.Add(pExplosion);
             pExplosion.OnInitializeParticle += delegate(Particle2D p)
             {
-                p.Position = new Vector2(0 + p.Position.X + (float)Rnd.NextDouble() * 10 - 5, 0 + p.Position.Y + (float)Rnd.NextDouble() * 10 - 5);
+                p.Position = new Vector2(p.Position.X + (float)Rnd.NextDouble() * 10 - 5, p.Position.Y + (float)Rnd.NextDouble() * 10 - 5);
                 p.TexSource = new Rectangle(176, 192, 16, 16);
                 double rd = Rnd.NextDouble() * 100;
                 // Each mini explosion of the wreck picks a new random rate between 0.2 and 3.2 per
@@ -267,7 +266,7 @@ namespace Hover
                 if (p.Emitter == eShipMiniExpl)
                     eShipMiniExpl.SpawnPerSecond = (float)Rnd.NextDouble() * 3.0f + 0.2f;
                 if (p.Emitter == eShipExpl)
-                    p.Position = new Vector2(0 + p.Position.X + (float)Rnd.NextDouble() * 60 - 30, 0 + p.Position.Y + (float)Rnd.NextDouble() * 60 - 30);
+                    p.Position = new Vector2(p.Position.X + (float)Rnd.NextDouble() * 60 - 30, p.Position.Y + (float)Rnd.NextDouble() * 60 - 30);
             };
             pExplosion.OnUpdateParticle += delegate(Particle2D p)
             {
@@ -546,7 +545,7 @@ namespace Hover
             }
             // Keeps Score at least the current depth in rows, so artifact bonuses add on top but
             // depth alone can never drop it below the rows reached.
-            if (Player.S.Alive) Score = (int)MathHelper.Max(Score, (int)((Player.S.Position.Y - Level.S.ScoreStart) / TileSize));
+            if (Player.S.Alive) Score = MathHelper.Max(Score, (int)((Player.S.Position.Y - Level.S.ScoreStart) / TileSize));
             if (explodeTime > 0)
             {
                 explodeTime--;
@@ -661,11 +660,11 @@ namespace Hover
             foreach (Particle2DSystem p in particles)
                 p.Draw(sb);
 
-            sb.Draw(Spritesheet, new Vector2(0, 160), new Rectangle?(new Rectangle(96, 96, Engine.TileSize, Engine.TileSize)), Color.White);
+            sb.Draw(Spritesheet, new Vector2(0, 160), new Rectangle(96, 96, Engine.TileSize, Engine.TileSize), Color.White);
             if (shipDamage < 3)
             {
                 eSmoke1.SpawnEnable = eSmoke2.SpawnEnable = eShipMiniExpl.SpawnEnable = true;
-                sb.Draw(Spritesheet, new Vector2(GameRes.X - 128, 128), new Rectangle?(new Rectangle(128, 64, 128, 64)), Color.White);
+                sb.Draw(Spritesheet, new Vector2(GameRes.X - 128, 128), new Rectangle(128, 64, 128, 64), Color.White);
             }
             else
             {
@@ -740,7 +739,7 @@ namespace Hover
                 if (showStartup > 0)
                 {
                     showStartup--;
-                    textShadowed("Press F1 for help", new Vector2(GameRes.X / 2, 150), new Color(0, 0, 0, (int)MathHelper.Clamp((float)showStartup * 3, 0, 255)), center: true);
+                    textShadowed("Press F1 for help", new Vector2(GameRes.X / 2, 150), new Color(0, 0, 0, MathHelper.Clamp(showStartup * 3, 0, 255)), center: true);
                 }
                 if (c.A > 0)
                 {
@@ -808,7 +807,7 @@ namespace Hover
                         textShadowed(artifactTitle, new Vector2(halfres, 245), Color.Black, 1, true);
                         sb.Draw(Pixel, new Rectangle(halfres - TileSize / 2, 170, TileSize, TileSize), Color.LightGreen);
                         sb.Draw(Engine.Spritesheet, new Vector2(halfres - TileSize / 2, 170),
-                        new Rectangle?(Engine.artifactRects[artifactIDlast]), Color.White, 0.0f, Vector2.Zero, 2, SpriteEffects.None, 1f);
+                        Engine.artifactRects[artifactIDlast], Color.White, 0.0f, Vector2.Zero, 2, SpriteEffects.None, 1f);
                     }
                 }
                 else
@@ -831,7 +830,7 @@ namespace Hover
                         Point2 pos = new Point2(halfres - artifactRects.Length / 2 * 24 + 3 + i * 24, 140);
                         sb.Draw(Pixel, new Rectangle(pos.X, pos.Y, 24 - 6, 24 - 6), artifactsFound[i] ? Color.LightGreen
                             : new Color(94, 4, 4));
-                        sb.Draw(Engine.Spritesheet, new Vector2(pos.X + 1, pos.Y + 1), new Rectangle?(Engine.artifactRects[i]), 
+                        sb.Draw(Engine.Spritesheet, new Vector2(pos.X + 1, pos.Y + 1), Engine.artifactRects[i], 
                             artifactsFound[i] ? Color.White : Color.Black);
                     }
                     // More than 20 failed fetches in a row replaces the heading with the server
@@ -994,9 +993,7 @@ namespace Hover
         public static Regex CleanName = new Regex("[^a-zA-Z0-9 -]");
         public static string GetName()
         {
-            string name = SetName;
-            name = CleanName.Replace(name, "");
-            return name;
+            return CleanName.Replace(SetName, "");
         }
 
         public float f;

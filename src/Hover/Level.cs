@@ -66,7 +66,7 @@ namespace Hover
             // Generates rows until the row counter passes the bottom of the view plus 120 pixels,
             // at 32 pixels per row; with the camera at Y 0 and a view 240 high that is row 11.25,
             // so rows up to 11 exist.
-            while((float)Row.CurrentRowNum < (Engine.CamPos.Y + Engine.GameRes.Y + 120)/32f)
+            while(Row.CurrentRowNum < (Engine.CamPos.Y + Engine.GameRes.Y + 120)/32f)
             {
                 Row r = new Row(this);
                 r.RandomBlocks();
@@ -100,7 +100,7 @@ namespace Hover
                         // draws the same tile; Math.Abs covers negative positions, whose remainder
                         // is negative.
                         int index = Math.Abs((int)((pos.X+pos.Y)*1.553420f % bgRecs.Length));
-                        sb.Draw(Engine.Spritesheet, new Vector2(64 * x, firstPosY + 64 * y), bgRecs[index], Color.White);
+                        sb.Draw(Engine.Spritesheet, pos, bgRecs[index], Color.White);
                     }
                 }
             }

@@ -86,7 +86,7 @@ namespace Hover
                     if (Greens[gi - 1] && Blocks[gi] == null)
                         Greens[gi] = true;
                 }
-                for (int gi = Blocks.Length - 1 - 1; gi >= 0; gi--)
+                for (int gi = Blocks.Length - 2; gi >= 0; gi--)
                 {
                     if (Greens[gi + 1] && Blocks[gi] == null)
                         Greens[gi] = true;
@@ -132,8 +132,8 @@ namespace Hover
                 var block = Blocks[i];
                 if (block == null && Below != null)
                 {
-                    var bellow = Below.Blocks[i];
-                    if (bellow != null)
+                    var below = Below.Blocks[i];
+                    if (below != null)
                     {
                         // Artifacts spawn in order, each once the row is deeper than its listed
                         // depth; a fuel roll on the same cell is then dropped.
@@ -191,7 +191,7 @@ namespace Hover
             if (Player.S.Position.Y > PosY && 
                 Player.S.Position.Y - 250 < PosY)
             {
-                int col = (int)MathHelper.Clamp((int)((Player.S.Position.X + 5) / 32), 0, Blocks.Length - 1);
+                int col = MathHelper.Clamp((int)((Player.S.Position.X + 5) / 32), 0, Blocks.Length - 1);
                 var block = Blocks[col];
                 if (block != null && block.Type == BlockType.Stalagtite && !block.Falling)
                     block.FallStalagtite();
@@ -238,8 +238,6 @@ namespace Hover
 
         public bool Collide(Player player, ref Vector2 velocity)
         {
-            var positionRelative = player.Position - new Vector2(0, PosY);
-
             AABB P = new AABB(player.Position, player.Size);
             var V = new AABB(P.X + velocity.X, P.Y + velocity.Y, P.Width, P.Height);
             bool collided = false;

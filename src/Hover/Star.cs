@@ -44,7 +44,6 @@ namespace Hover
 
         public void Draw(SpriteBatch sb)
         {
-            Vector2 pos = this.pos;
             sb.Draw(Engine.Pixel, pos, new Color(strength, strength, strength));
         }
     }
