@@ -20,7 +20,7 @@ namespace Hover
 		public Vector2 Velocity;
 		public bool Exploded = false;
 		int throwTime = 0;
-		int c = 0;
+		int tumbleCount = 0;
 
 		public Bomb()
 			: base()
@@ -32,9 +32,9 @@ namespace Hover
 		{
 			throwTime++;
 			// Turns a quarter every third frame for a stepped tumble rather than smooth spin.
-			c++; if (c >= 3)
+			tumbleCount++; if (tumbleCount >= 3)
 			{
-				c = 0;
+				tumbleCount = 0;
 				Rotation += (float)Math.PI / 2;
 				Rotation %= MathHelper.TwoPi;
 			}

@@ -62,8 +62,8 @@ namespace Hover
         Level level;
         Vector2 camTarg = new Vector2();
 
-        BackgroundWorker bw;
-        BackgroundWorker bw2;
+        BackgroundWorker fetchWorker;
+        BackgroundWorker submitWorker;
         float camInertia = 0.00f;
         float camInertiaBuildup = camInertiaBuildupStart;
         const float camInertiaTarget = 0.07f;
@@ -184,12 +184,12 @@ namespace Hover
             // the primary monitor size.
             ToggleFullscreen();
 
-            bw = new BackgroundWorker();
-            bw.DoWork += new DoWorkEventHandler(updHighscores);
-            bw.RunWorkerAsync();
-            bw2 = new BackgroundWorker();
-            bw2.DoWork += new DoWorkEventHandler(updHighscores2);
-            bw2.RunWorkerAsync();
+            fetchWorker = new BackgroundWorker();
+            fetchWorker.DoWork += new DoWorkEventHandler(fetchHighscores);
+            fetchWorker.RunWorkerAsync();
+            submitWorker = new BackgroundWorker();
+            submitWorker.DoWork += new DoWorkEventHandler(submitHighscores);
+            submitWorker.RunWorkerAsync();
 
             bloom = new BloomComponent(this);
             // target is still null here; LoadContent makes it and assigns it to the bloom
@@ -350,7 +350,7 @@ namespace Hover
         /// and leaves the flag set on any failure so the next 150 ms pass retries; hsFail counts
         /// failures in a row.
         /// </summary>
-        private void updHighscores(object sender, DoWorkEventArgs e)
+        private void fetchHighscores(object sender, DoWorkEventArgs e)
         {
             while (true)
             {
@@ -443,7 +443,7 @@ namespace Hover
         /// sending so a failed request is not retried. On success it asks the other worker to
         /// refresh the lists.
         /// </summary>
-        private void updHighscores2(object sender, DoWorkEventArgs e)
+        private void submitHighscores(object sender, DoWorkEventArgs e)
         {
             while (true)
             {
@@ -534,14 +534,14 @@ namespace Hover
 
             // Whole rows the player has descended below the scoring start; a row is one 32-pixel
             // tile, so a player 100 pixels below ScoreStart gives (int)(100/32) = 3.
-            int S = (int)((Player.S.Position.Y - Level.S.ScoreStart) / TileSize);
+            int rowsDown = (int)((Player.S.Position.Y - Level.S.ScoreStart) / TileSize);
             // Score only grows by rows newly passed since lastScoreRow, so moving back up and down
             // again never scores a row twice; it starts at 4, so the first four rows give no
             // points here.
-            if (lastScoreRow < S && Player.S.Alive)
+            if (lastScoreRow < rowsDown && Player.S.Alive)
             {
-                Score += S - lastScoreRow;
-                lastScoreRow = S;
+                Score += rowsDown - lastScoreRow;
+                lastScoreRow = rowsDown;
             }
             // Keeps Score at least the current depth in rows, so artifact bonuses add on top but
             // depth alone can never drop it below the rows reached.
@@ -576,14 +576,14 @@ namespace Hover
                 UnlockArtifact(15);
             }
 
-            // ded stays true while help is shown or play is under way (f == 0); then the name
-            // cannot be edited, and an empty name falls back to the machine name below.
-            bool ded = true;
-            // Renaming is only possible while the intro or death screen is visible, as f is not
-            // zero there.
-            if (!showHelp && f != 0)
+            // nameLocked stays true while help is shown or play is under way (fade == 0); then the
+            // name cannot be edited, and an empty name falls back to the machine name below.
+            bool nameLocked = true;
+            // Renaming is only possible while the intro or death screen is visible, as fade is
+            // not zero there.
+            if (!showHelp && fade != 0)
             {
-                ded = false;
+                nameLocked = false;
                 if (Input.kb.IsKeyDown(Keys.F2) && Input.kbLast.IsKeyUp(Keys.F2))
                 {
                     editingName = true;
@@ -596,8 +596,8 @@ namespace Hover
                     // frame or one per other key pressed.
                     if (Input.kb != Input.kbLast)
                     {
-                        Keys[] tst = Input.kb.GetPressedKeys();
-                        foreach (Keys k in tst)
+                        Keys[] pressedKeys = Input.kb.GetPressedKeys();
+                        foreach (Keys k in pressedKeys)
                         {
                             if (Input.kbLast.IsKeyDown(k)) continue;
                             string kstr = k.ToString();
@@ -615,7 +615,7 @@ namespace Hover
                     }
                 }
             }
-            if (ded || !editingName)
+            if (nameLocked || !editingName)
             {
                 // A name left empty after editing would be submitted as nothing, so it reverts to
                 // the machine name.
@@ -676,8 +676,8 @@ namespace Hover
             //CHAT
             if (chatIndex < helpTexts.Length && chatTime > 15 && friend)
             {
-                Vector2 tmp = font1.MeasureString(helpTexts[chatIndex]);
-                chatText(helpTexts[chatIndex], new Vector2(350 - tmp.X / 2, 150), Color.Yellow);
+                Vector2 textSize = font1.MeasureString(helpTexts[chatIndex]);
+                chatText(helpTexts[chatIndex], new Vector2(350 - textSize.X / 2, 150), Color.Yellow);
             }
             if ((Player.S.Position.X > 270 && Player.S.Position.Y < Level.S.ScoreStart) || chatIndex > 0) chatTime--;
             // Each line of the dying friend's talk shows for 140 frames; text is drawn only while
@@ -712,12 +712,12 @@ namespace Hover
             if (commentTime > 0)
             {
                 commentTime--;
-                Vector2 tmp = font1.MeasureString(commentText);
-                int halftmp = (int)(tmp.X / 2);
-                Vector2 pos = new Vector2(Player.S.Position.X + Player.S.Size.X / 2 - halftmp, Player.S.Position.Y - tmp.Y - 5);
+                Vector2 textSize = font1.MeasureString(commentText);
+                int halfWidth = (int)(textSize.X / 2);
+                Vector2 pos = new Vector2(Player.S.Position.X + Player.S.Size.X / 2 - halfWidth, Player.S.Position.Y - textSize.Y - 5);
                 // Keeps the comment bubble inside the screen width, with the right edge checked
                 // first so text wider than the screen is pinned to the left.
-                if (pos.X + halftmp * 2 > GameRes.X) pos.X = GameRes.X - halftmp * 2;
+                if (pos.X + halfWidth * 2 > GameRes.X) pos.X = GameRes.X - halfWidth * 2;
                 if (pos.X < 0) pos.X = 0;
                 chatText(commentText, pos, Color.Orange);
             }
@@ -725,23 +725,23 @@ namespace Hover
             foreach (Sprite spr in actors)
                 spr.Draw(sb);
 
-            // f runs from 1 at the start of a level down to 0 once camera inertia reaches its
+            // fade runs from 1 at the start of a level down to 0 once camera inertia reaches its
             // target, so it fades the logo, online news and name hint as play begins; with
-            // camInertia 0.035 and target 0.07, f is 0.5.
-            f = (camInertiaTarget - camInertia) / camInertiaTarget;
-            c = new Color(f, f, f, f);
-            // A dead player always gets f = 1, which shows the full name prompt, allows F2
+            // camInertia 0.035 and target 0.07, fade is 0.5.
+            fade = (camInertiaTarget - camInertia) / camInertiaTarget;
+            fadeColor = new Color(fade, fade, fade, fade);
+            // A dead player always gets fade = 1, which shows the full name prompt, allows F2
             // renaming in Update, and hides the fuel bar and score HUD.
-            if (!Player.S.Alive) f = 1;
+            if (!Player.S.Alive) fade = 1;
             if (!showHelp)
             {
-                sb.Draw(Logo, Vector2.Zero, null, c, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
+                sb.Draw(Logo, Vector2.Zero, null, fadeColor, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
                 if (showStartup > 0)
                 {
                     showStartup--;
                     textShadowed("Press F1 for help", new Vector2(GameRes.X / 2, 150), new Color(0, 0, 0, MathHelper.Clamp(showStartup * 3, 0, 255)), center: true);
                 }
-                if (c.A > 0)
+                if (fadeColor.A > 0)
                 {
                     // Draw works on a copy of the message list to avoid iterating the list the
                     // worker rebuilds.
@@ -792,7 +792,7 @@ namespace Hover
             }
             else
             {
-                if (f == 0 && Player.S.Alive)
+                if (fade == 0 && Player.S.Alive)
                 {
                     // The fuel bar width scales from fuel out of fuelMax; full fuel fills the screen
                     // width less 40 pixels. The black copy one pixel off is its shadow.
@@ -854,7 +854,7 @@ namespace Hover
 
                 Vector2 nmpos = new Vector2(10, 10);
                 if (editingName) textShadowed("NAME (enter to confirm): " + SetName, nmpos, Color.DarkRed, 1, font: font2);
-                else if (f == 1) textShadowed("NAME (F2 to change): " + SetName, nmpos, Color.Black, 1, font: font2);
+                else if (fade == 1) textShadowed("NAME (F2 to change): " + SetName, nmpos, Color.Black, 1, font: font2);
                 else textShadowed("NAME: " + SetName, nmpos, Color.Black, 1, font: font2);
                 sb.Draw(bars, new Rectangle(0, 0, GameRes.X, bars.Height), new Color(25, 25, 25, 25));
 
@@ -996,7 +996,7 @@ namespace Hover
             return CleanName.Replace(SetName, "");
         }
 
-        public float f;
-        Color c;
+        public float fade;
+        Color fadeColor;
     }
 }

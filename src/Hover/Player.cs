@@ -115,9 +115,9 @@ namespace Hover
             // short burn.
             if (GroundSafe == 0 && fuel < fuelMin) fuel = fuelMin;
 
-            // Player input drives vertical motion only while Engine.S.f is below 1; otherwise only
-            // gravity applies.
-            if (Engine.S.f < 1)
+            // Player input drives vertical motion only while Engine.S.fade is below 1; otherwise
+            // only gravity applies.
+            if (Engine.S.fade < 1)
             {
                 //Jumplogic
                 jumpVel = -4.6f;
@@ -156,7 +156,7 @@ namespace Hover
                 {
                     Velocity.Y += jumpVelHold;
                 }
-                if (Input.JumpHold && jumpReleased && fuel > 0 && Alive && Engine.S.f < 0.9f)
+                if (Input.JumpHold && jumpReleased && fuel > 0 && Alive && Engine.S.fade < 0.9f)
                 {
                     hasjetpacked = true;
                     // Fuel drops by fuelTick every fuelTick frames, one unit per frame on average;
