@@ -168,6 +168,8 @@ public static class Ward
                 {
                     if (ms.ScrollWheelValue != msPrev.ScrollWheelValue)
                     {
+                        // Compares the scroll wheel delta with 400. One wheel notch (120) moves
+                        // 30% of a page, which truncates to 6 rows when NetObjDrawLen is 20.
                         NetObjScroll += (int)((ms.ScrollWheelValue - msPrev.ScrollWheelValue) / 400.0f * NetObjDrawLen);
                         netUptNext = true;
                     }
@@ -1249,8 +1251,6 @@ public static class Ward
 
     public static void RemoveWatch(string name)
     {
-        // Compares the scroll wheel delta with 400. One wheel notch (120) moves 30% of a page,
-        // which truncates to 6 rows when NetObjDrawLen is 20.
         if (string.IsNullOrEmpty(name))
             throw new ArgumentNullException("name");
         Watches.Remove(name);
