@@ -260,7 +260,6 @@ namespace Hover
             {
                 p.Position = new Vector2(p.Position.X + (float)Rnd.NextDouble() * 10 - 5, p.Position.Y + (float)Rnd.NextDouble() * 10 - 5);
                 p.TexSource = new Rectangle(176, 192, 16, 16);
-                double rd = Rnd.NextDouble() * 100;
                 // Each mini explosion of the wreck picks a new random rate between 0.2 and 3.2 per
                 // second, so the bursts come unevenly.
                 if (p.Emitter == eShipMiniExpl)
