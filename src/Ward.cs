@@ -74,7 +74,7 @@ public static class Ward
     /// Setting true also makes the overlay active, but this setter, unlike SetVisible, does not
     /// save to the registry.
     /// </summary>
-    public static bool Visible { get { return ItemVisible[(int)Items.Ward]; } set { ItemVisible[(int)Items.Ward] = value; if (ItemVisible[(int)Items.Ward]) active = true; } }
+    public static bool Visible { get { return ItemVisible[(int)Items.Ward]; } set { ItemVisible[(int)Items.Ward] = value; if (value) active = true; } }
     public static bool Active { get { return active; } set { active = value; } }
     /// <summary>
     /// Tries the current culture first, then again with '.' replaced by ',' for comma-decimal
@@ -598,7 +598,6 @@ public static class Ward
 
     static Point mouseStart;
     static float lastWatchLeftBot;
-    static int selWatch;
     static MouseState ms;
     static MouseState msPrev;
 

@@ -544,7 +544,7 @@ namespace Hover
             }
             // Keeps Score at least the current depth in rows, so artifact bonuses add on top but
             // depth alone can never drop it below the rows reached.
-            if (Player.S.Alive) Score = MathHelper.Max(Score, (int)((Player.S.Position.Y - Level.S.ScoreStart) / TileSize));
+            if (Player.S.Alive) Score = MathHelper.Max(Score, rowsDown);
             if (explodeTime > 0)
             {
                 explodeTime--;
